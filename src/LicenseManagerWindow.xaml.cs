@@ -4,7 +4,6 @@ using WELNEVEL.NAVIS.Commons;
 using System.Windows.Controls;
 using WELNEVEL.SystemEx.Localization;
 using System;
-using WELNEVEL.SystemEx.UiEx;
 
 namespace WELNEVEL.NAVIS
 {

@@ -22,7 +22,7 @@ namespace WELNEVEL.NAVIS
 
         protected override FrameworkElement GetRegistrationControl()
         {   
-            var group = new Microsoft.Windows.Controls.Ribbon.RibbonGroup { 
+            var group = new System.Windows.Controls.Ribbon.RibbonGroup { 
                 Name = this.GetType().Name,                
                 LargeImageSource = new BitmapImage(new Uri("/icons/visibility_large.png", UriKind.RelativeOrAbsolute))
             };

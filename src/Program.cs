@@ -17,7 +17,6 @@ using NLog;
 using NLog.Config;
 using NLog.Targets;
 using WELNEVEL.SystemEx.Localization;
-using WELNEVEL.SystemEx.UiEx;
 using Microsoft.Win32;
 using System.Diagnostics.CodeAnalysis;
 using System.Management;
@@ -380,18 +379,18 @@ namespace WELNEVEL.NAVIS
             {
                 NLog.Config.LoggingConfiguration config = LogManager.Configuration;
                 
-                foreach (var target in config.GetConfiguredNamedTargets())
+                foreach (var target in config.ConfiguredNamedTargets)
                 {
                     if (target is FileTarget)
                     {
                         FileTarget ft = target as FileTarget;
                         if (ft.FileName != null)
                         {
-                            ft.FileName = ft.FileName.EvaluateEnvironmentVariables();
+                            ft.FileName = ((NLog.Layouts.SimpleLayout)ft.FileName).Text.EvaluateEnvironmentVariables();
                         }
                         if (ft.ArchiveFileName != null)
                         {
-                            ft.ArchiveFileName = ft.ArchiveFileName.EvaluateEnvironmentVariables();
+                            ft.ArchiveFileName = ((NLog.Layouts.SimpleLayout)ft.ArchiveFileName).Text.EvaluateEnvironmentVariables();
                         }
                     }
                 }
