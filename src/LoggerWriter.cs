@@ -34,9 +34,7 @@ namespace WELNEVEL.NAVIS
 
         public override void WriteLine(char[] buffer, int index, int count)
         {
-            base.WriteLine(buffer, index, count);
-            // The line ending is added back here, because the buffer passed to the base WriteLine
-            // does not contain it.
+            // The line ending is added here, because the buffer does not contain it.
             OnReceive(buffer, index, count, true);
         }
 

@@ -154,12 +154,12 @@ namespace WELNEVEL.NAVIS
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // While OK and Cancel are disabled the window refuses to close, yet shortcuts are
-            // still switched back on.
+            // While OK and Cancel are disabled the window refuses to close and shortcuts stay
+            // off.
             e.Cancel = !IsOkCancelEnabled;
             logger.Info(string.Empty);
             // Enable shortcuts when options window closed.
-            ShortcutProperties.Instance.SetEnabled(true);
+            if (!e.Cancel) ShortcutProperties.Instance.SetEnabled(true);
         }
 
         private void cancelButton_Click(object sender, RoutedEventArgs e)

@@ -203,9 +203,9 @@ namespace WELNEVEL.NAVIS
                 FatalExceptionHandler("Main Exception", exc);
             }
 
-            // Also reached after FatalExceptionHandler. That handler normally kills the process,
-            // so this line is mainly reached on a normal exit.
-            logger.Info("Application has been terminated.");
+            // Reached on a normal exit; FatalExceptionHandler kills the process. An early return
+            // before LoggerInitialization leaves the logger null.
+            if (logger != null) logger.Info("Application has been terminated.");
         }
 
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Security.Principal.NTAccount.#ctor(System.String)")]
@@ -485,7 +485,6 @@ namespace WELNEVEL.NAVIS
                     try
                     {
                         Reporter.CrashReport(rmparams, exception, cpathsA, cpathsR, null);
-                        return;
                     }
                     catch
                     {

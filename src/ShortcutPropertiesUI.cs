@@ -81,9 +81,9 @@ namespace WELNEVEL.NAVIS
                     }
                     else
                     {
-                        // A match in any row counts as a duplicate: the box reverts to its
+                        // A match in any other row counts as a duplicate: the box reverts to its
                         // previous shortcut and a localized message is shown.
-                        if (datacontext.Where(sm => sm.Shortcut == (sender as TextBox).Text).Count() > 0)
+                        if (datacontext.Where(sm => sm != (sender as TextBox).DataContext && sm.Shortcut == (sender as TextBox).Text).Count() > 0)
                         {
                             (sender as TextBox).Text = this._oldShortcut;
                             MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise("shortcuts_duplicit_shortcut"));
