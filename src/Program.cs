@@ -234,8 +234,7 @@ namespace WELNEVEL.NAVIS
                 
                         foreach (ManagementObject mo in moc)
                         {
-                            string id = mo.Properties["ProcessorId"].Value.ToString();
-                            return id;
+                            return mo.Properties["ProcessorId"].Value.ToString();
                         }
             }
             catch (Exception ex)
@@ -441,17 +440,17 @@ namespace WELNEVEL.NAVIS
                 {
                     version = FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location).FileVersion;
                 }
-                catch (Exception zxc)
+                catch (Exception ex)
                 {
-                    version = zxc.Message;
+                    version = ex.Message;
                 }
                 try
                 {
                     comments = string.Format("{0} Platform:{1} x64:{2}", Environment.OSVersion.VersionString, Environment.OSVersion.Platform, Environment.Is64BitOperatingSystem);
                 }
-                catch (Exception zxc)
+                catch (Exception ex)
                 {
-                    comments = zxc.Message;
+                    comments = ex.Message;
                 }
 
                 try
@@ -459,9 +458,9 @@ namespace WELNEVEL.NAVIS
                     LicenseManager lm = LicenseManager.Instance;
                     license = lm.LicenseCode;
                 }
-                catch (Exception zxc)
+                catch (Exception ex)
                 {
-                    license = zxc.Message;
+                    license = ex.Message;
                 }
 
                 try
@@ -491,9 +490,9 @@ namespace WELNEVEL.NAVIS
                         Reporter.BugReport(rmparams, exception, cpathsA, cpathsR, null);
                     }
                 }
-                catch (Exception zxc)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(string.Format("Crash report execution failed.\n\n{0}", zxc), "Fatal error", MessageBoxButton.OK);
+                    MessageBox.Show(string.Format("Crash report execution failed.\n\n{0}", ex), "Fatal error", MessageBoxButton.OK);
                 }
             }
 
