@@ -16,7 +16,7 @@ namespace WELNEVEL.NAVIS
     /// <summary>
     /// Interaction logic for OptionWindow.xaml
     /// </summary>
-    public partial class OptionWindow : Window, Commons.IOptionsWindow, System.ComponentModel.Composition.IPartImportsSatisfiedNotification
+    public partial class OptionWindow : Window, Commons.IOptionsWindow, IPartImportsSatisfiedNotification
     {
         /// <summary>
         /// Set by MEF composition before OnImportsSatisfied runs, so it must not be read from the

@@ -26,9 +26,9 @@ namespace WELNEVEL.NAVIS
         {            
             // Each MEF export of IShortcutMessage becomes one grid row, even when no shortcut is
             // assigned.
-            this._shortcutMessages = WELNEVEL.SystemEx.Singleton<WELNEVEL.Framework.Rawe.Core.MefManager>.Instance.GetExportedValues<IShortcutMessage>().ToList();
+            this._shortcutMessages = Singleton<MefManager>.Instance.GetExportedValues<IShortcutMessage>().ToList();
             this.Shortcuts = Properties.Settings.Default.DefaultShortcuts;
-            ((UserControl) this._control).DataContext = this._shortcutMaps;
+            this._control.DataContext = this._shortcutMaps;
         }
 
         public string Shortcuts
